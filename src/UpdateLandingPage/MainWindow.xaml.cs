@@ -49,7 +49,7 @@ namespace UpdateLandingPage
             {
                 string sqlUserName = SqlUserNameInput.Text;
                 string sqlPassword = SqlPasswordInput.Password;
-                ConnectionString = $"Data Source={server};User id={sqlUserName};Password={sqlPassword};";
+                ConnectionString = new SqlConnectionStringBuilder { DataSource = server, UserID = sqlUserName, Password = sqlPassword }.ConnectionString;
             }
             //elif Windows login credentials are chosen
             if (CredWindows.IsChecked == true)
@@ -92,7 +92,7 @@ namespace UpdateLandingPage
             {
                 string sqlUserName = SqlUserNameInput.Text;
                 string sqlPassword = SqlPasswordInput.Password;
-                ConnectionString = $"Data Source={server};Initial Catalog={database};User id={sqlUserName};Password={sqlPassword};";
+                ConnectionString = new SqlConnectionStringBuilder { DataSource = server, InitialCatalog = database, UserID = sqlUserName, Password = sqlPassword }.ConnectionString;
             }
             //elif Windows login credentials are chosen
             if (CredWindows.IsChecked == true)
@@ -134,7 +134,7 @@ namespace UpdateLandingPage
             {
                 string sqlUserName = SqlUserNameInput.Text;
                 string sqlPassword = SqlPasswordInput.Password;
-                ConnectionString = $"Data Source={server};Initial Catalog={database};User id={sqlUserName};Password={sqlPassword};";
+                ConnectionString = new SqlConnectionStringBuilder { DataSource = server, InitialCatalog = database, UserID = sqlUserName, Password = sqlPassword }.ConnectionString;
             }
             //elif Windows login credentials are chosen
             if (CredWindows.IsChecked == true)
@@ -228,7 +228,7 @@ namespace UpdateLandingPage
             {
                 string sqlUserName = SqlUserNameInput.Text;
                 string sqlPassword = SqlPasswordInput.Password;
-                ConnectionString = $"Data Source={server};Initial Catalog={database};User id={sqlUserName};Password={sqlPassword};";
+                ConnectionString = new SqlConnectionStringBuilder { DataSource = server, InitialCatalog = database, UserID = sqlUserName, Password = sqlPassword }.ConnectionString;
             }
             //elif Windows login credentials are chosen
             if (CredWindows.IsChecked == true)
@@ -319,7 +319,7 @@ namespace UpdateLandingPage
             {
                 string sqlUserName = SqlUserNameInput.Text;
                 string sqlPassword = SqlPasswordInput.Password;
-                ConnectionString = $"Data Source={server};Initial Catalog={database};User id={sqlUserName};Password={sqlPassword};";
+                ConnectionString = new SqlConnectionStringBuilder { DataSource = server, InitialCatalog = database, UserID = sqlUserName, Password = sqlPassword }.ConnectionString;
             }
             //elif Windows login credentials are chosen
             if (CredWindows.IsChecked == true)
@@ -336,7 +336,7 @@ namespace UpdateLandingPage
                     
                     SqlCommand getWsId = new SqlCommand("SELECT workspace_id FROM tblWorkspaceTranslation where workspace_name = @workspaceName", Connection);
                     getWsId.Parameters.AddWithValue("@workspaceName", workspaceName ?? "");
-                    workspaceId = (Int32)getWsId.ExecuteScalar();
+                    workspaceId = getWsId.ExecuteScalar() as Int32? ?? -1;
 
                     string DashboardQuery = $"SELECT dt.dashboard_name FROM tblDashboard d LEFT JOIN tblDashboardTranslation dt on d.dashboard_id = dt.dashboard_id LEFT JOIN tblXWorkspaceDashboard xWD on d.dashboard_id = xWD.dashboard_id where d.active=1 and xWD.workspace_id={workspaceId} order by dt.dashboard_name";
                     using (SqlDataAdapter DataAdapter = new SqlDataAdapter(DashboardQuery, Connection))
@@ -377,7 +377,7 @@ namespace UpdateLandingPage
             {
                 string sqlUserName = SqlUserNameInput.Text;
                 string sqlPassword = SqlPasswordInput.Password;
-                ConnectionString = $"Data Source={server};Initial Catalog={database};User id={sqlUserName};Password={sqlPassword};";
+                ConnectionString = new SqlConnectionStringBuilder { DataSource = server, InitialCatalog = database, UserID = sqlUserName, Password = sqlPassword }.ConnectionString;
             }
             //elif Windows login credentials are chosen
             if (CredWindows.IsChecked == true)
@@ -404,9 +404,15 @@ namespace UpdateLandingPage
                         SqlCommand getDbId = new SqlCommand("SELECT dashboard_id FROM tblDashboardTranslation where dashboard_name = @dashboardName", Connection);
                         getDbId.Parameters.AddWithValue("@dashboardName", dashboardName ?? "");
 
-                        workspaceId = (Int32)getWsId.ExecuteScalar();
+                        workspaceId = getWsId.ExecuteScalar() as Int32? ?? -1;
 
-                        dashboardId = (Int32)getDbId.ExecuteScalar();
+                        dashboardId = getDbId.ExecuteScalar() as Int32? ?? -1;
+
+                        if (workspaceId == -1 || dashboardId == -1)
+                        {
+                            MessageBox.Show("Select a workspace and a dashboard.");
+                            return;
+                        }
                     }
                     
                     if (updateType == "User")
