@@ -23,7 +23,7 @@ namespace UpdateLandingPage
             TaskDrivenGrid.Visibility = Visibility.Collapsed;
 
             SetValuesTextBlock.Visibility = Visibility.Hidden;
-            UserSearchString.Visibility = Visibility.Collapsed;
+            UserSearchGrid.Visibility = Visibility.Collapsed;
             SelectUserGrid.Visibility = Visibility.Collapsed;
             SelectGroupGrid.Visibility = Visibility.Collapsed;
             SelectRoleGrid.Visibility = Visibility.Collapsed;
@@ -157,7 +157,7 @@ namespace UpdateLandingPage
                     if (updateType == "User")
                     {
                         TaskDrivenGrid.Visibility = Visibility.Collapsed;
-                        UserSearchString.Visibility = Visibility.Visible;
+                        UserSearchGrid.Visibility = Visibility.Visible;
                         SelectUserGrid.Visibility = Visibility.Visible;
                         SelectGroupGrid.Visibility = Visibility.Collapsed;
                         SelectRoleGrid.Visibility = Visibility.Collapsed;
@@ -165,7 +165,7 @@ namespace UpdateLandingPage
                     if (updateType == "Group")
                     {
                         TaskDrivenGrid.Visibility = Visibility.Visible;
-                        UserSearchString.Visibility = Visibility.Collapsed;
+                        UserSearchGrid.Visibility = Visibility.Collapsed;
                         //fill with groups
                         string GroupQuery = "SELECT group_name FROM tblGroup order by group_name";
                         SelectUserGrid.Visibility = Visibility.Collapsed;
@@ -184,7 +184,7 @@ namespace UpdateLandingPage
                     if (updateType == "Role")
                     {
                         TaskDrivenGrid.Visibility = Visibility.Visible;
-                        UserSearchString.Visibility = Visibility.Collapsed;
+                        UserSearchGrid.Visibility = Visibility.Collapsed;
                         SelectUserGrid.Visibility = Visibility.Collapsed;
                         SelectGroupGrid.Visibility = Visibility.Collapsed;
                         SelectRoleGrid.Visibility = Visibility.Visible;
