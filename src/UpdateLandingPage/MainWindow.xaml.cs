@@ -219,8 +219,7 @@ namespace UpdateLandingPage
             string server = SqlServerInput.Text;
             string database = SelectDatabase.Text;
             string ConnectionString = "";
-            string SearchString = "";
-            SearchString = this.SearchString.Text;
+            string searchString = SearchString.Text;
 
 
             //if SQL Server login credentials are chosen
@@ -246,7 +245,7 @@ namespace UpdateLandingPage
                     string UserQuery = "SELECT user_display_name FROM tblUser WHERE user_type_id = 1 and user_display_name LIKE '%' + @searchString + '%' order by user_display_name";
                     using (SqlDataAdapter DataAdapter = new SqlDataAdapter(UserQuery, Connection))
                     {
-                        DataAdapter.SelectCommand.Parameters.AddWithValue("@searchString", SearchString ?? "");
+                        DataAdapter.SelectCommand.Parameters.AddWithValue("@searchString", searchString ?? "");
                         DataTable DataTable = new DataTable();
                         DataAdapter.Fill(DataTable);
                         SelectUser.ItemsSource = DataTable.DefaultView;
