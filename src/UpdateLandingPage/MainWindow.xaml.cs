@@ -333,9 +333,9 @@ namespace UpdateLandingPage
                     Connection.Open();
 
                     
-                    SqlCommand getWsId = new SqlCommand("SELECT workspace_id FROM tblWorkspaceTranslation where workspace_name = @workspaceName", Connection);
-                    getWsId.Parameters.AddWithValue("@workspaceName", workspaceName ?? "");
-                    workspaceId = getWsId.ExecuteScalar() as Int32? ?? -1;
+                    SqlCommand getWorkspaceId = new SqlCommand("SELECT workspace_id FROM tblWorkspaceTranslation where workspace_name = @workspaceName", Connection);
+                    getWorkspaceId.Parameters.AddWithValue("@workspaceName", workspaceName ?? "");
+                    workspaceId = getWorkspaceId.ExecuteScalar() as Int32? ?? -1;
 
                     string DashboardQuery = $"SELECT dt.dashboard_name FROM tblDashboard d LEFT JOIN tblDashboardTranslation dt on d.dashboard_id = dt.dashboard_id LEFT JOIN tblXWorkspaceDashboard xWD on d.dashboard_id = xWD.dashboard_id where d.active=1 and xWD.workspace_id={workspaceId} order by dt.dashboard_name";
                     using (SqlDataAdapter DataAdapter = new SqlDataAdapter(DashboardQuery, Connection))
@@ -398,14 +398,14 @@ namespace UpdateLandingPage
                     else
                     {
   
-                        SqlCommand getWsId = new SqlCommand("SELECT workspace_id FROM tblWorkspaceTranslation where workspace_name = @workspaceName", Connection);
-                        getWsId.Parameters.AddWithValue("@workspaceName", workspaceName ?? "");
-                        SqlCommand getDbId = new SqlCommand("SELECT dashboard_id FROM tblDashboardTranslation where dashboard_name = @dashboardName", Connection);
-                        getDbId.Parameters.AddWithValue("@dashboardName", dashboardName ?? "");
+                        SqlCommand getWorkspaceId = new SqlCommand("SELECT workspace_id FROM tblWorkspaceTranslation where workspace_name = @workspaceName", Connection);
+                        getWorkspaceId.Parameters.AddWithValue("@workspaceName", workspaceName ?? "");
+                        SqlCommand getDashboardId = new SqlCommand("SELECT dashboard_id FROM tblDashboardTranslation where dashboard_name = @dashboardName", Connection);
+                        getDashboardId.Parameters.AddWithValue("@dashboardName", dashboardName ?? "");
 
-                        workspaceId = getWsId.ExecuteScalar() as Int32? ?? -1;
+                        workspaceId = getWorkspaceId.ExecuteScalar() as Int32? ?? -1;
 
-                        dashboardId = getDbId.ExecuteScalar() as Int32? ?? -1;
+                        dashboardId = getDashboardId.ExecuteScalar() as Int32? ?? -1;
 
                         if (workspaceId == -1 || dashboardId == -1)
                         {
