@@ -106,12 +106,12 @@ namespace UpdateLandingPage
                 {
                     Connection.Open();
                     SuccessBlock.Foreground = new SolidColorBrush(Colors.Green);
-                    SuccessBlock.Text = $"Success";
+                    SuccessBlock.Text = "Success";
                 }
                 catch (SqlException ex)
                 {
                     SuccessBlock.Foreground = new SolidColorBrush(Colors.Red);
-                    SuccessBlock.Text = $"Connection Unsuccessful.";
+                    SuccessBlock.Text = "Connection Unsuccessful.";
                     MessageBox.Show(ex.Message);
                 }
             }
@@ -303,7 +303,7 @@ namespace UpdateLandingPage
 
             if(SelectWorkspace.Text == "Task Driven")
             {
-                System.Data.DataTable TaskDrivenTable = new System.Data.DataTable();
+                DataTable TaskDrivenTable = new DataTable();
                 TaskDrivenTable.Columns.Add("name");
                 TaskDrivenTable.Rows.Add("Task Driven");
                 SelectDashboard.ItemsSource = TaskDrivenTable.DefaultView;
